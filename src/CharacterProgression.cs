@@ -24,6 +24,7 @@ public sealed class CharacterCondition
 /// <c>NoteRunProfile.Progression</c>; every derived stat in
 /// CalculatedCharacter is recomputed from this rather than duplicated.
 /// </summary>
+[JsonObjectCreationHandling(JsonObjectCreationHandling.Populate)]
 public sealed class CharacterProgression
 {
     /// <summary>Compendium id of the chosen species, if any.</summary>

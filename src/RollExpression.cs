@@ -1,10 +1,17 @@
 using System.Collections.Generic;
+using System.Text.Json.Serialization;
 
 namespace Rensatia;
 
 /// <summary>
-/// Describes a parsed dice expression.
+/// Describes a parsed dice expression. JSON names each expression's kind, so a tree typed as
+/// <see cref="RollExpression"/> keeps its terms.
 /// </summary>
+[JsonDerivedType(typeof(DiceExpression), nameof(DiceExpression))]
+[JsonDerivedType(typeof(ConstantExpression), nameof(ConstantExpression))]
+[JsonDerivedType(typeof(AddExpression), nameof(AddExpression))]
+[JsonDerivedType(typeof(NegateExpression), nameof(NegateExpression))]
+[JsonDerivedType(typeof(CharacterValueExpression), nameof(CharacterValueExpression))]
 public abstract record RollExpression;
 
 /// <summary>

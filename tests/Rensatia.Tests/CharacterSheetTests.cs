@@ -110,6 +110,9 @@ public class CharacterSheetTests
         Assert.Equal(("Alchemy", Ability.Intelligence, true, 5), (alchemy.SkillName, alchemy.GoverningAbility, alchemy.IsProficient, alchemy.Modifier.Value));
         var arcana = sheet.Skills.Single(s => s.SkillName.Equals("Arcana", StringComparison.OrdinalIgnoreCase));
         Assert.Equal((Ability.Intelligence, false, 2), (arcana.GoverningAbility, arcana.IsProficient, arcana.Modifier.Value));
+
+        var stored = System.Text.Json.JsonSerializer.Deserialize<CharacterProgression>("""{"SkillProficiencies":["sleight of hand"]}""")!;
+        Assert.True(CharacterCalculationEngine.Calculate(stored).Skills.Single(s => s.SkillName == "Sleight of Hand").IsProficient);
     }
 
     [Fact]

@@ -31,5 +31,9 @@ public class ContractsTests
 
         var dice = new DiceExpression(4, 6, DropLowest: 1);
         Assert.Equal(dice, JsonSerializer.Deserialize<DiceExpression>(JsonSerializer.Serialize(dice)));
+        var negated = new NegateExpression(new CharacterValueExpression(CharacterValueKey.ProficiencyBonus));
+        RollExpression roll = new AddExpression([dice, negated]);
+        var read = Assert.IsType<AddExpression>(JsonSerializer.Deserialize<RollExpression>(JsonSerializer.Serialize(roll)));
+        Assert.Equal(new RollExpression[] { dice, negated }, read.Terms);
     }
 }
