@@ -1,7 +1,7 @@
 namespace Rensatia.Contracts;
 
 /// <summary>
-/// Mirror of <c>Rensatia.SessionDashboard.Models.PendingDelivery</c>. DELIVERY-008: carries
+/// Mirror of <c>Rensatia.SessionDashboard.Models.PendingDelivery</c>. Carries
 /// a delivery from the DM's dashboard to one player's runtime UI. The runtime query is
 /// "undelivered + pending" (every delivery has exactly one recipient, so no character fan-out is
 /// needed).
@@ -16,7 +16,7 @@ public sealed record PendingDeliveryDto
     public string CharacterNoteId { get; set; } = "";
     public string ItemCompendiumId { get; set; } = "";
     public string ItemName { get; set; } = "";
-    // DELIVERY-011: optional DM note.
+    // Optional DM note.
     public string DmMessage { get; set; } = "";
     /// <summary>
     /// Times are kept as strings, which System.Text.Json writes verbatim; any parsing or ordering
@@ -28,7 +28,7 @@ public sealed record PendingDeliveryDto
 }
 
 /// <summary>
-/// SCENE-001: the dashboard's view of one scene's metadata row.
+/// The dashboard's view of one scene's metadata row.
 /// </summary>
 public sealed record SceneMetadataDto
 {
@@ -46,7 +46,7 @@ public sealed record SceneMetadataDto
 }
 
 /// <summary>
-/// SCENE-001: one branch between two scenes.
+/// One branch between two scenes.
 /// <see cref="BranchType"/> defaults to "Default".
 /// </summary>
 public sealed record SceneBranchDto
@@ -63,7 +63,7 @@ public sealed record SceneBranchDto
 }
 
 /// <summary>
-/// SCENE-012: one alias for one note. <see cref="Id"/> is <c>AUTOINCREMENT</c>; the caller sets it
+/// One alias for one note. <see cref="Id"/> is <c>AUTOINCREMENT</c>; the caller sets it
 /// only for an in-place update.
 /// </summary>
 public sealed record NoteAliasDto
@@ -77,7 +77,7 @@ public sealed record NoteAliasDto
 }
 
 /// <summary>
-/// SCENE-025: one captured note revision with its <c>Source</c> provenance.
+/// One captured note revision with its <c>Source</c> provenance.
 /// </summary>
 public sealed record NoteRevisionDto
 {
